@@ -291,6 +291,14 @@ namespace SpeedyAPI64
             [System.Runtime.InteropServices.In(), 
             System.Runtime.InteropServices.MarshalAs(
                 System.Runtime.InteropServices.UnmanagedType.BStr)] string ProdID);
+
+        public virtual extern event IOrderConnectionEvents_OnConnectedEventHandler OnConnected;
+        public virtual extern event IOrderConnectionEvents_OnDisconnectedEventHandler OnDisconnected;
+        public virtual extern event IOrderConnectionEvents_OnExecutionReportEventHandler OnExecutionReport;
+        public virtual extern event IOrderConnectionEvents_OnRecoverFinishedEventHandler OnRecoverFinished;
+        public virtual extern event IOrderConnectionEvents_OnNewsEventHandler OnNews;
+        public virtual extern event IOrderConnectionEvents_OnLogonReplyEventHandler OnLogonReply;
+        public virtual extern event IOrderConnectionEvents_OnCancelWorkingEventHandler OnCancelWorking;
     }
     
     /// <summary>
