@@ -1293,10 +1293,8 @@ namespace CapitalBroker
                 //取時間
                 int tick = 0;
                 // The report time with colons removed, for example "09:30:15" gives 93015.
-                // Formatting an int with "HHmmssfff" is a custom numeric format, not a time
-                // format, so the letters are copied through as literals.
                 int.TryParse(origRpt.Time.Replace(":", ""), out tick);
-                order.TTime = tick.ToString("HHmmssfff");
+                order.TTime = tick.ToString();
                 this._orderPool.OnOrderOk(reply, order);
                 this.OnOrderReply?.Invoke(OrderReplyFlag.ORDER_ORDER_OK, order, "委託成功", 0);
             }

@@ -172,6 +172,25 @@ namespace CapitalSpeedyBroker
         }
 
         /// <summary>
+        /// Runs on the shared worker thread and connects on _speedyInvoke's thread; a failed
+        /// Connect is logged and not thrown.
+        /// </summary>
+        private void EnableConnect()
+        {
+            if (_speedyConn != null)
+            {
+                try
+                {
+                    _speedyInvoke.Invoke(new MethodInvoker(() => _speedyConn.Connect(_speedyConnParam.SpeedyHost, _speedyConnParam.SpeedyPort)));
+                }
+                catch (Exception e)
+                {
+                    WarnLog($"SpeedyConn 連線 Exception : {e.Message}\n{e.GetSimplifiedStackTrace()}");
+                }
+            }
+        }
+
+        /// <summary>
         /// Runs on the shared worker thread; a failed Disconnect is logged and not thrown.
         /// </summary>
         private void DisableConnect()

@@ -56,9 +56,8 @@ namespace CapitalSpeedyBroker
                     return null;
                 }
 
-                // In a regex "[4]" matches the digit 4 once, so only IDs such as "SELFx4" match
-                // here.
-                string regTest = @"^SELF.[4]$|^SUB.[4]$";
+                // SELF or SUB followed by four characters, such as "SELF1234".
+                string regTest = @"^SELF.{4}$|^SUB.{4}$";
                 System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(regTest);
                 bool isSelfAccountFormat = regex.IsMatch(connID);
                 if (isSelfAccountFormat)

@@ -102,6 +102,11 @@ namespace CapitalSpeedyBroker
             _speedyInvoke.CreateControl();
 
             BindSKCom();
+            _speedyConn.OnConnected += Speedy_OnConnected;
+            _speedyConn.OnDisconnected += Speedy_OnDisconnected;
+            _speedyConn.OnLogonReply += Speedy_OnLogonReply;
+            _speedyConn.OnExecutionReport += Speedy_OnExecutionReport;
+            _speedyConn.OnRecoverFinished += Speedy_OnRecoverFinished;
         }
 
         #region ::Speedy::
