@@ -428,6 +428,7 @@ namespace CapitalBroker
                         }
                         line = sr.ReadLine();
                     }
+                    sr.Close();
                 }
             }
             catch (Exception e)

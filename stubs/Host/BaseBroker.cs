@@ -179,7 +179,6 @@ namespace Core.BaseBroker
 
         protected virtual void Dispose(bool disposing)
         {
-            _orderPool.Stop();
         }
     }
 }

@@ -99,8 +99,6 @@ namespace Core.BaseBroker
             new Thread(Work) { IsBackground = true, Name = "OrderPool" }.Start();
         }
 
-        internal void Stop() { _queue.CompleteAdding(); }
-
         public void SendWork(ReplyWork reply) { _queue.Add(reply); }
 
         private void Work()

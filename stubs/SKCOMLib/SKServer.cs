@@ -211,8 +211,9 @@ namespace SKCOMLib
         {
             lock (_lock)
             {
-                if (_replyConnected.Remove(id))
+                if (_loggedIn.Contains(id))
                 {
+                    _replyConnected.Remove(id);
                     Raise(ReplyDisconnect, id, 0);
                 }
                 return 0;
