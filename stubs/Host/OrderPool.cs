@@ -181,7 +181,10 @@ namespace Core.BaseBroker
         public void OnOrderCancel(string key, Order order)
         {
             File(key, order);
-            order.State = OrderState.Canceling;
+            if (order.State == OrderState.Ordered || order.State == OrderState.PFilled)
+            {
+                order.State = OrderState.Canceling;
+            }
         }
 
         public void OnCancelOk(ReplyWork reply, Order order)

@@ -142,6 +142,7 @@ namespace Backend.Tests
 
         public void Dispose()
         {
+            Broker.Disconnect();
             Broker.Dispose();
         }
     }
