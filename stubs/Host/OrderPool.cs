@@ -19,7 +19,6 @@ namespace Core.BaseBroker
         public ReplyType Type { get; private set; }
         public string[] SearchKeys { get; private set; }
         public string NewKey { get; private set; }
-        public string OrderNo { get; private set; }
         public bool RequestSuccess { get; private set; }
         public string Message { get; private set; }
         public object OriginalData { get; private set; }
@@ -28,32 +27,32 @@ namespace Core.BaseBroker
         public double DealPrice { get; private set; }
         public string DealTime { get; private set; }
 
-        private static ReplyWork Build(ReplyType type, bool success, string[] keys, string newKey, string orderNo, string message, object data)
+        private static ReplyWork Build(ReplyType type, bool success, string[] keys, string newKey, string message, object data)
         {
-            return new ReplyWork { Type = type, RequestSuccess = success, SearchKeys = keys, NewKey = newKey, OrderNo = orderNo, Message = message, OriginalData = data };
+            return new ReplyWork { Type = type, RequestSuccess = success, SearchKeys = keys, NewKey = newKey, Message = message, OriginalData = data };
         }
 
         public static ReplyWork BuildSendOKReply(string key, string newKey, string message, object data) { return BuildSendOKReply(new[] { key }, newKey, message, data); }
-        public static ReplyWork BuildSendOKReply(string[] keys, string newKey, string message, object data) { return Build(ReplyType.Send, true, keys, newKey, null, message, data); }
-        public static ReplyWork BuildSendFailedReply(string key, string newKey, string message, object data) { return Build(ReplyType.Send, false, new[] { key }, newKey, null, message, data); }
+        public static ReplyWork BuildSendOKReply(string[] keys, string newKey, string message, object data) { return Build(ReplyType.Send, true, keys, newKey, message, data); }
+        public static ReplyWork BuildSendFailedReply(string key, string newKey, string message, object data) { return Build(ReplyType.Send, false, new[] { key }, newKey, message, data); }
         public static ReplyWork BuildOrderOKReply(string key, string newKey, string orderNo, string message, object data) { return BuildOrderOKReply(new[] { key }, newKey, orderNo, message, data); }
-        public static ReplyWork BuildOrderOKReply(string[] keys, string newKey, string orderNo, string message, object data) { return Build(ReplyType.Order, true, keys, newKey, orderNo, message, data); }
+        public static ReplyWork BuildOrderOKReply(string[] keys, string newKey, string orderNo, string message, object data) { return Build(ReplyType.Order, true, keys, newKey, message, data); }
         public static ReplyWork BuildOrderFailedReply(string key, string newKey, string orderNo, string message, object data) { return BuildOrderFailedReply(new[] { key }, newKey, orderNo, message, data); }
-        public static ReplyWork BuildOrderFailedReply(string[] keys, string newKey, string orderNo, string message, object data) { return Build(ReplyType.Order, false, keys, newKey, orderNo, message, data); }
-        public static ReplyWork BuildCancelFailedReply(string[] keys, string message, object data) { return Build(ReplyType.Cancel, false, keys, null, null, message, data); }
+        public static ReplyWork BuildOrderFailedReply(string[] keys, string newKey, string orderNo, string message, object data) { return Build(ReplyType.Order, false, keys, newKey, message, data); }
+        public static ReplyWork BuildCancelFailedReply(string[] keys, string message, object data) { return Build(ReplyType.Cancel, false, keys, null, message, data); }
         public static ReplyWork BuildCancelOKReply(string key, int leftQty, double price, string message, object data) { return BuildCancelOKReply(new[] { key }, leftQty, price, message, data); }
 
         /// <summary>leftQty is what stays working after the cancel; 0 cancels the rest of the order.</summary>
         public static ReplyWork BuildCancelOKReply(string[] keys, int leftQty, double price, string message, object data)
         {
-            ReplyWork reply = Build(ReplyType.Cancel, true, keys, null, null, message, data);
+            ReplyWork reply = Build(ReplyType.Cancel, true, keys, null, message, data);
             reply.LeftQty = leftQty;
             return reply;
         }
 
         public static ReplyWork BuildDealReply(string key, int qty, double price, string time, string message, object data)
         {
-            ReplyWork reply = Build(ReplyType.Deal, true, new[] { key }, null, null, message, data);
+            ReplyWork reply = Build(ReplyType.Deal, true, new[] { key }, null, message, data);
             reply.DealQty = qty;
             reply.DealPrice = price;
             reply.DealTime = time;

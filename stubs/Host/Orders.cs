@@ -148,7 +148,6 @@ namespace Core.BaseBroker
             O_PType = ptype;
             O_EType = etype;
             O_TIF = tif;
-            Log = log;
         }
 
         public string OrderID { get; }
@@ -161,7 +160,6 @@ namespace Core.BaseBroker
         public OrderPType O_PType { get; }
         public OrderEType O_EType { get; }
         public TimeInForce O_TIF { get; }
-        public string Log { get; }
 
         public OrderState State { get; set; } = OrderState.New;
         public int FilledQuantity { get; set; }

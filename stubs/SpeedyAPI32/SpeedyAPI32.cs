@@ -19,25 +19,8 @@ namespace SpeedyAPI32
     public enum OrderStatusEnum { New, PartiallyFilled, Filled, Cancelled, Rejected }
     public enum ExecDupEnum { NewExecution, PossibleDuplicate }
 
-    public interface NewOrderMessage
-    {
-        long NID { get; set; }
-        string AE { get; set; }
-        string Account { get; set; }
-        string BrokerID { get; set; }
-        string Symbol { get; set; }
-        MarketEnum Market { get; set; }
-        SideEnum Side { get; set; }
-        int OrderQty { get; set; }
-        double Price { get; set; }
-        OrderTypeEnum OrderType { get; set; }
-        TimeInForceEnum TimeInForce { get; set; }
-        PositionEffectEnum PositionEffect { get; set; }
-        TradingSessionIDEnum TradingSessionID { get; set; }
-        string Data { get; set; }
-    }
-
-    public class NewOrderMessageClass : NewOrderMessage
+    /// <summary>The messages are plain classes here; the "…Class" names are the ones that callers create.</summary>
+    public class NewOrderMessage
     {
         public long NID { get; set; }
         public string AE { get; set; }
@@ -55,18 +38,9 @@ namespace SpeedyAPI32
         public string Data { get; set; }
     }
 
-    public interface CancelOrderMessage
-    {
-        long NID { get; set; }
-        string AE { get; set; }
-        string Account { get; set; }
-        string Symbol { get; set; }
-        MarketEnum Market { get; set; }
-        string OrderID { get; set; }
-        SideEnum Side { get; set; }
-    }
+    public class NewOrderMessageClass : NewOrderMessage { }
 
-    public class CancelOrderMessageClass : CancelOrderMessage
+    public class CancelOrderMessage
     {
         public long NID { get; set; }
         public string AE { get; set; }
@@ -77,21 +51,33 @@ namespace SpeedyAPI32
         public SideEnum Side { get; set; }
     }
 
-    public interface ExecutionReportMessage
+    public class CancelOrderMessageClass : CancelOrderMessage { }
+
+    /// <summary>The server's report of an order's state; Src is the report as text.</summary>
+    public class ExecutionReportMessage
     {
-        long NID { get; }
-        string OrderID { get; }
-        string Symbol { get; }
-        string BrokerID { get; }
-        SideEnum Side { get; }
-        OrderStatusEnum OrderStatus { get; }
-        int OrderQty { get; }
-        int CumQty { get; }
-        int LastQty { get; }
-        int LeavesQty { get; }
-        double Price { get; }
-        string Text { get; }
-        string Src { get; }
+        public long NID { get; internal set; }
+        public string OrderID { get; internal set; }
+        public string Symbol { get; internal set; }
+        public string BrokerID { get; internal set; }
+        public SideEnum Side { get; internal set; }
+        public OrderStatusEnum OrderStatus { get; internal set; }
+        public int OrderQty { get; internal set; }
+        public int CumQty { get; internal set; }
+        public int LastQty { get; internal set; }
+        public int LeavesQty { get; internal set; }
+        public double Price { get; internal set; }
+        public string Text { get; internal set; }
+        public string Src { get { return $"NID={NID}|OrderID={OrderID}|Status={OrderStatus}|Qty={OrderQty}|CumQty={CumQty}|LastQty={LastQty}|LeavesQty={LeavesQty}|Price={Price}|Text={Text}"; } }
+
+        /// <summary>A copy with the new status and no last fill.</summary>
+        internal ExecutionReportMessage Next(OrderStatusEnum status)
+        {
+            var next = (ExecutionReportMessage)MemberwiseClone();
+            next.OrderStatus = status;
+            next.LastQty = 0;
+            return next;
+        }
     }
 
     public interface OrderConnection

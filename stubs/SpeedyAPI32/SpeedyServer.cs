@@ -21,35 +21,10 @@ namespace SpeedyAPI32
             public string[] Accounts;
         }
 
-        private class Report : ExecutionReportMessage
-        {
-            public long NID { get; set; }
-            public string OrderID { get; set; }
-            public string Symbol { get; set; }
-            public string BrokerID { get; set; }
-            public SideEnum Side { get; set; }
-            public OrderStatusEnum OrderStatus { get; set; }
-            public int OrderQty { get; set; }
-            public int CumQty { get; set; }
-            public int LastQty { get; set; }
-            public int LeavesQty { get; set; }
-            public double Price { get; set; }
-            public string Text { get; set; }
-            public string Src { get { return $"NID={NID}|OrderID={OrderID}|Status={OrderStatus}|Qty={OrderQty}|CumQty={CumQty}|LastQty={LastQty}|LeavesQty={LeavesQty}|Price={Price}|Text={Text}"; } }
-
-            public Report Next(OrderStatusEnum status)
-            {
-                var next = (Report)MemberwiseClone();
-                next.OrderStatus = status;
-                next.LastQty = 0;
-                return next;
-            }
-        }
-
         private class ServerOrder
         {
             public string UserID;
-            public Report Last;
+            public ExecutionReportMessage Last;
             public bool Working { get { return Last.OrderStatus == OrderStatusEnum.New || Last.OrderStatus == OrderStatusEnum.PartiallyFilled; } }
         }
 
@@ -139,7 +114,7 @@ namespace SpeedyAPI32
         {
             lock (_lock)
             {
-                var report = new Report
+                var report = new ExecutionReportMessage
                 {
                     NID = msg.NID, Symbol = msg.Symbol, BrokerID = msg.BrokerID, Side = msg.Side,
                     OrderQty = msg.OrderQty, LeavesQty = msg.OrderQty, Price = msg.Price, OrderStatus = OrderStatusEnum.New
@@ -163,7 +138,7 @@ namespace SpeedyAPI32
                 }
                 var order = new ServerOrder { UserID = userID, Last = report };
                 _orders.Add(order);
-                Send(order, report, ExecDupEnum.NewExecution);
+                Send(order, report);
             }
         }
 
@@ -175,8 +150,8 @@ namespace SpeedyAPI32
                 _loggedOn.TryGetValue(conn, out string userID);
                 ServerOrder order = _orders.FirstOrDefault(o => o.UserID != null && o.UserID == userID && o.Last.NID == msg.NID);
                 bool working = order != null && order.Working;
-                Report report = working ? order.Last.Next(OrderStatusEnum.Cancelled)
-                    : order?.Last.Next(OrderStatusEnum.Rejected) ?? new Report { NID = msg.NID, OrderID = msg.OrderID, Symbol = msg.Symbol, OrderStatus = OrderStatusEnum.Rejected };
+                ExecutionReportMessage report = working ? order.Last.Next(OrderStatusEnum.Cancelled)
+                    : order?.Last.Next(OrderStatusEnum.Rejected) ?? new ExecutionReportMessage { NID = msg.NID, OrderID = msg.OrderID, Symbol = msg.Symbol, OrderStatus = OrderStatusEnum.Rejected };
                 if (working)
                 {
                     report.LeavesQty = 0;
@@ -196,8 +171,8 @@ namespace SpeedyAPI32
             lock (_lock)
             {
                 _loggedOn.TryGetValue(conn, out string userID);
-                List<Report> reports = _orders.Where(o => o.UserID != null && o.UserID == userID).Select(o => o.Last).ToList();
-                foreach (Report report in reports)
+                List<ExecutionReportMessage> reports = _orders.Where(o => o.UserID != null && o.UserID == userID).Select(o => o.Last).ToList();
+                foreach (ExecutionReportMessage report in reports)
                 {
                     _pump.Post(() => conn.RaiseExecutionReport(report, ExecDupEnum.PossibleDuplicate));
                 }
@@ -206,11 +181,11 @@ namespace SpeedyAPI32
         }
 
         /// <summary>Sends the report to every connection logged on as the order's user.</summary>
-        private void Send(ServerOrder order, Report report, ExecDupEnum dup)
+        private void Send(ServerOrder order, ExecutionReportMessage report)
         {
             foreach (OrderConnectionClass conn in _loggedOn.Where(p => p.Value == order.UserID).Select(p => p.Key).ToList())
             {
-                _pump.Post(() => conn.RaiseExecutionReport(report, dup));
+                _pump.Post(() => conn.RaiseExecutionReport(report, ExecDupEnum.NewExecution));
             }
         }
 
@@ -228,13 +203,13 @@ namespace SpeedyAPI32
                     return false;
                 }
                 qty = Math.Min(qty, order.Last.LeavesQty);
-                Report report = order.Last.Next(qty == order.Last.LeavesQty ? OrderStatusEnum.Filled : OrderStatusEnum.PartiallyFilled);
+                ExecutionReportMessage report = order.Last.Next(qty == order.Last.LeavesQty ? OrderStatusEnum.Filled : OrderStatusEnum.PartiallyFilled);
                 report.CumQty += qty;
                 report.LastQty = qty;
                 report.LeavesQty -= qty;
                 report.Price = price;
                 order.Last = report;
-                Send(order, report, ExecDupEnum.NewExecution);
+                Send(order, report);
                 return true;
             }
         }
