@@ -2049,8 +2049,7 @@ namespace CapitalBroker
             if (fields.Length < 6) { return; }
             if (fields[1].Contains("TF"))
             {
-                // String.Replace returns a new string, so fields[1] is left unchanged.
-                fields[1].Replace("TF", "F");
+                fields[1] = fields[1].Replace("TF", "F");
             }
             AccMarket accmkt = default(AccMarket);
             switch (fields[0])
@@ -2080,9 +2079,8 @@ namespace CapitalBroker
             {
                 acc.AccMarket |= accmkt;
                 acc.ID = this.ConnectID;
-                // The same account can be added again on each login or market line. Nothing here
-                // removes duplicates.
-                this._AccRecs.Add(acc);
+                if (!this._AccRecs.Contains(acc))
+                    this._AccRecs.Add(acc);
             }
             var h = OnCanTradeAccList;
             if (h != null)

@@ -267,6 +267,12 @@ namespace CapitalSpeedyBroker
             var filled = msg.LastQty;
             var left = msg.LeavesQty;
 
+            if (!reply.RequestSuccess)
+            {
+                _orderPool.OnCancelFailed(reply, order);
+                OnOrderReply?.Invoke(OrderReplyFlag.CancelFailed, order, msg.Text);
+                return;
+            }
             _orderPool.OnCancelOk(reply, order);
             OnOrderReply?.Invoke(OrderReplyFlag.CancelOk, order, "");
         }

@@ -207,7 +207,7 @@ namespace Core.BaseBroker
 
         private static OrderState WorkingState(Order order)
         {
-            return order.FilledQuantity > 0 ? OrderState.PFilled : OrderState.Ordered;
+            return order.FilledQuantity >= order.O_Quantity ? OrderState.Filled : order.FilledQuantity > 0 ? OrderState.PFilled : OrderState.Ordered;
         }
     }
 }

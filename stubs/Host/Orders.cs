@@ -28,7 +28,7 @@ namespace Core.BaseBroker
     public enum OrderReplyFlag
     {
         ORDER_SEND_OK, ORDER_SEND_FAILED, OrderReject = ORDER_SEND_FAILED, ORDER_ORDER_OK, OrderOk = ORDER_ORDER_OK,
-        ORDER_ORDER_FAILED, OrderRejected = ORDER_ORDER_FAILED, ORDER_CANCEL_OK, CancelOk = ORDER_CANCEL_OK, ORDER_CANCEL_FAILED
+        ORDER_ORDER_FAILED, OrderRejected = ORDER_ORDER_FAILED, ORDER_CANCEL_OK, CancelOk = ORDER_CANCEL_OK, ORDER_CANCEL_FAILED, CancelFailed = ORDER_CANCEL_FAILED
     }
 
     public enum DealReplyFlag { DealPartialFilled, OnDeal = DealPartialFilled, DealFilled, DealDone = DealFilled }

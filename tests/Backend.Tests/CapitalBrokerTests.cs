@@ -69,9 +69,17 @@ namespace Backend.Tests
             {
                 host.Connect("", id, password, param1);
                 host.WaitFor($"STATE {StateFlag.LoginOK}");
-                Assert.Equal(accounts, host.Broker.AccRecs.Count);
                 Assert.Equal(subNo, host.Broker.AccRecs[0].SubNo);
                 Assert.Empty(host.After(0, $"STATE {StateFlag.CapitalCertFailed}"));
+
+                // A second login lists each account once, to the broker and to the platform.
+                host.Broker.Disconnect();
+                host.WaitFor($"STATE {StateFlag.Disconnected}");
+                host.Connect("", id, password, param1);
+                host.WaitFor($"STATE {StateFlag.LoginOK}");
+                Assert.Equal(accounts, host.Broker.AccRecs.Distinct().Count());
+                Assert.Equal(accounts, host.Broker.AccRecs.Count);
+                Assert.Equal($"ACCOUNTS {accounts}", host.After(0, "ACCOUNTS").Last());
             }
         }
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using CapitalSpeedyBroker;
 using Core.BaseBroker;
 using SpeedyAPI32;
@@ -12,18 +11,6 @@ namespace Backend.Tests
     {
         private const string SPEEDY = "127.0.0.1:8800";
         private static readonly Symbol TX = new Symbol("TXFC7", "TAIFEX", MarketType.TW_FUTURE, CommodityCategory.TW_FUTURE);
-
-        /// <summary>Hears how the pool hands cancel replies to the broker.</summary>
-        private class ObservedBroker : Broker
-        {
-            public readonly List<bool> CancelReplies = new List<bool>();
-
-            protected override void ProcessCancelReply(ReplyWork reply, Order order)
-            {
-                CancelReplies.Add(reply.RequestSuccess);
-                base.ProcessCancelReply(reply, order);
-            }
-        }
 
         private static BrokerHost<T> Connected<T>(string host, string id, string password, string param1 = "", string param2 = "") where T : Broker, new()
         {
@@ -96,18 +83,23 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void CancelsAnOrderAndHandsARefusedCancelToThePoolAsAFailedCancel()
+        public void CancelsAWorkingOrderAndReportsARefusedCancelOfAFilledOrderAsFailed()
         {
-            using (var speedy = Connected<ObservedBroker>(SPEEDY, "A123456789", "pass1234"))
+            using (var speedy = Connected<Broker>(SPEEDY, "A123456789", "pass1234"))
             {
                 Order order = speedy.Send(0, TX, 2, 18000);
                 speedy.WaitFor($"ORDER {order.OrderID} {OrderReplyFlag.OrderOk}");
                 speedy.Broker.CancelOrder(order);
                 speedy.WaitFor($"ORDER {order.OrderID} {OrderReplyFlag.CancelOk} {OrderState.Canceled}");
-                speedy.Broker.CancelOrder(order);
-                speedy.WaitFor($"ORDER {order.OrderID} {OrderReplyFlag.CancelOk}");
-                Assert.Equal(new[] { true, false }, speedy.Broker.CancelReplies);
-                Assert.Empty(speedy.After(0, $"ORDER {order.OrderID} {OrderReplyFlag.OrderRejected}"));
+
+                Order filled = speedy.Send(0, TX, 3, 18000);
+                speedy.WaitFor($"ORDER {filled.OrderID} {OrderReplyFlag.OrderOk}");
+                Assert.True(SpeedyServer.Instance.Fill(filled.OrderNo, 3, 18000));
+                speedy.WaitFor($"DEAL {filled.OrderID}");
+                speedy.Broker.CancelOrder(filled);
+                speedy.WaitFor($"ORDER {filled.OrderID} {OrderReplyFlag.CancelFailed} {OrderState.Filled}");
+                Assert.Empty(speedy.After(500, $"ORDER {filled.OrderID} {OrderReplyFlag.CancelOk}"));
+                Assert.Empty(speedy.After(0, $"ORDER {filled.OrderID} {OrderReplyFlag.OrderRejected}"));
             }
         }
 
