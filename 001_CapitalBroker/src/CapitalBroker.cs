@@ -369,6 +369,7 @@ namespace CapitalBroker
             // ack check and the next run uses 10.
             bool parseResult = double.TryParse(regInst.GetValue(ACK_TIME_OUT_KEY, 10).ToString(), out _ackTimeOut);
             regInst.SetValue(ACK_TIME_OUT_KEY, parseResult ? _ackTimeOut : 10);
+            regInst.Close();
             this.InfoLog("讀取 LoadAckTimeOut = " + _ackTimeOut.ToString());
         }
 
@@ -382,6 +383,7 @@ namespace CapitalBroker
             // written back for the next run.
             bool parseResult = double.TryParse(regInst.GetValue(CON_TIME_OUT_KEY, 30).ToString(), out _connectTimeOut);
             regInst.SetValue(CON_TIME_OUT_KEY, parseResult ? _connectTimeOut : 30);
+            regInst.Close();
             this.InfoLog("讀取 ConnectionTimeOut = " + _connectTimeOut.ToString());
         }
 
@@ -931,7 +933,7 @@ namespace CapitalBroker
                             if (!LoadCertById(connectionID, out errMsg))
                             {
                                 this.WarnLog("載入憑證失敗: ID=" + connectionID + ", Msg=" + errMsg);
-                                this.doConnectionState(StateFlag.CapitalCertFailed, "[Connect] " + connectionID + "憑證讀取失敗:" + connectionID);
+                                this.doConnectionState(StateFlag.CapitalCertFailed, "[Connect] " + connectionID + "憑證讀取失敗:" + errMsg);
                                 _loginState = ECapitalLoginState.Failed;
                                 return;
                             }
@@ -2088,7 +2090,7 @@ namespace CapitalBroker
             string message = "";
             if (LoadCertById(fields[4], out message))
             {
-                this.InfoLog(acc.AccKey + "-" + fields[4] + " 憑證讀取完成");
+                this.InfoLog(acc?.AccKey + "-" + fields[4] + " 憑證讀取完成");
             }
             else
             {

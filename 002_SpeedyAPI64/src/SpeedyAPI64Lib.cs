@@ -631,11 +631,21 @@ namespace SpeedyAPI64
 
 		public void Dispose ()
 		{
-			// Invokes the finalizer declared on System.Object through reflection, then suppresses
-			// finalization so the runtime does not run it again; this releases neither the
-			// connection point nor any advised sinks, so callers must remove every handler to
-			// Unadvise them.
-			typeof (object).GetMethod ("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke (this, null);
+			// Unadvises every sink still advised and releases the connection point, as removing
+			// the last handler does.
+			System.Threading.Monitor.Enter (this);
+			try {
+				if (m_ConnectionPoint != null)
+				{
+					foreach (IOrderConnectionEvents_SinkHelper tmpSink in m_aEventSinkHelpers)
+						this.m_ConnectionPoint.Unadvise (tmpSink.m_dwCookie);
+					Marshal.ReleaseComObject (this.m_ConnectionPoint);
+					m_ConnectionPoint = null;
+					this.m_aEventSinkHelpers = null;
+				}
+			} finally {
+				System.Threading.Monitor.Exit (this);
+			}
 			System.GC.SuppressFinalize (this);
 		}
 	}//EventProvider-end

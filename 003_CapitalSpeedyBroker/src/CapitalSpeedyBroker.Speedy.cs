@@ -309,7 +309,7 @@ namespace CapitalSpeedyBroker
             {
                 newdeal = DealReplyData.BuildDealbySummary(reply.DealTime, reply.DealPrice, filledQty, order.FilledQuantity);
             }
-            DealReplyFlag flag = (order.State == OrderState.PFilled) ? DealReplyFlag.DealDone : DealReplyFlag.OnDeal;
+            DealReplyFlag flag = (order.FilledQuantity + filledQty >= order.O_Quantity) ? DealReplyFlag.DealDone : DealReplyFlag.OnDeal;
             _orderPool.OnDeal(newdeal, reply, order);
             OnDealReply?.Invoke(flag, order, newdeal);
         }

@@ -64,7 +64,7 @@ namespace CapitalSpeedyBroker
                 {
                     // Self DMA logins take the Speedy ID and password from param2 in the form
                     // "id|password"; any other number of parts makes the parameters invalid.
-                    var p2Data = param2.Split('|');
+                    var p2Data = (param2 ?? "").Split('|');
                     if (p2Data.Length != 2)
                         return null;
                     result.LoginType = ELoginType.DMA_Self;

@@ -427,7 +427,7 @@ namespace CapitalSpeedyBroker
                 CancelOrderMessage msg = new CancelOrderMessageClass();
                 msg.NID = long.Parse(order.OrigOrderKey);
                 msg.AE = ConnectID;
-                msg.Account = order.AccRec.AccKey;
+                msg.Account = order.AccRec.AccNo.Split('.')[1];
                 msg.Symbol = order.Symbol.O_Code;
                 msg.Market = market;
                 msg.OrderID = order.AmendOrderKey;

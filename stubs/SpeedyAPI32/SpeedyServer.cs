@@ -23,7 +23,7 @@ namespace SpeedyAPI32
 
         private class ServerOrder
         {
-            public string UserID;
+            public string UserID, Account;
             public ExecutionReportMessage Last;
             public bool Working { get { return Last.OrderStatus == OrderStatusEnum.New || Last.OrderStatus == OrderStatusEnum.PartiallyFilled; } }
         }
@@ -136,19 +136,19 @@ namespace SpeedyAPI32
                 {
                     report.OrderID = "S" + (_orders.Count + 1).ToString("00000");
                 }
-                var order = new ServerOrder { UserID = userID, Last = report };
+                var order = new ServerOrder { UserID = userID, Account = msg.Account, Last = report };
                 _orders.Add(order);
                 Send(order, report);
             }
         }
 
-        /// <summary>Answers Cancelled for a working order of the logon, Rejected otherwise.</summary>
+        /// <summary>Answers Cancelled for a working order of the logon and account, Rejected otherwise.</summary>
         internal void CancelOrder(OrderConnectionClass conn, CancelOrderMessage msg)
         {
             lock (_lock)
             {
                 _loggedOn.TryGetValue(conn, out string userID);
-                ServerOrder order = _orders.FirstOrDefault(o => o.UserID != null && o.UserID == userID && o.Last.NID == msg.NID);
+                ServerOrder order = _orders.FirstOrDefault(o => o.UserID != null && o.UserID == userID && o.Account == msg.Account && o.Last.NID == msg.NID);
                 bool working = order != null && order.Working;
                 ExecutionReportMessage report = working ? order.Last.Next(OrderStatusEnum.Cancelled)
                     : order?.Last.Next(OrderStatusEnum.Rejected) ?? new ExecutionReportMessage { NID = msg.NID, OrderID = msg.OrderID, Symbol = msg.Symbol, OrderStatus = OrderStatusEnum.Rejected };

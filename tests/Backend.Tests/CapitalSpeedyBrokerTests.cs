@@ -95,7 +95,7 @@ namespace Backend.Tests
                 Order filled = speedy.Send(0, TX, 3, 18000);
                 speedy.WaitFor($"ORDER {filled.OrderID} {OrderReplyFlag.OrderOk}");
                 Assert.True(SpeedyServer.Instance.Fill(filled.OrderNo, 3, 18000));
-                speedy.WaitFor($"DEAL {filled.OrderID}");
+                speedy.WaitFor($"DEAL {filled.OrderID} {DealReplyFlag.DealDone} 3@18000 single filled=3");
                 speedy.Broker.CancelOrder(filled);
                 speedy.WaitFor($"ORDER {filled.OrderID} {OrderReplyFlag.CancelFailed} {OrderState.Filled}");
                 Assert.Empty(speedy.After(500, $"ORDER {filled.OrderID} {OrderReplyFlag.CancelOk}"));
@@ -108,10 +108,12 @@ namespace Backend.Tests
         {
             using (var speedy = Connected<Broker>(SPEEDY, "A123456789", "pass1234"))
             {
-                Order order = speedy.Send(0, TX, 3, 18000);
+                Order order = speedy.Send(0, TX, 4, 18000);
                 speedy.WaitFor($"ORDER {order.OrderID} {OrderReplyFlag.OrderOk}");
                 Assert.True(SpeedyServer.Instance.Fill(order.OrderNo, 1, 18000));
                 speedy.WaitFor($"DEAL {order.OrderID} {DealReplyFlag.OnDeal} 1@18000 single filled=1");
+                SpeedyServer.Instance.Fill(order.OrderNo, 1, 18000);
+                speedy.WaitFor($"DEAL {order.OrderID} {DealReplyFlag.OnDeal} 1@18000 single filled=2");
 
                 SpeedyServer.Instance.Drop();
                 speedy.WaitFor($"STATE {StateFlag.AbnormalDisconnected}");
@@ -120,7 +122,7 @@ namespace Backend.Tests
                 speedy.Connect(SPEEDY, "A123456789", "pass1234");
                 speedy.WaitFor($"STATE {StateFlag.Connected}");
                 speedy.Broker.QueryOrder(speedy.Broker.AccRecs[0]);
-                speedy.WaitFor($"DEAL {order.OrderID} {DealReplyFlag.DealDone} 2@18002 summary filled=3");
+                speedy.WaitFor($"DEAL {order.OrderID} {DealReplyFlag.DealDone} 2@18002 summary filled=4");
                 Assert.Equal(OrderState.Filled, order.State);
 
                 speedy.Broker.QueryOrder(speedy.Broker.AccRecs[0]);

@@ -24,7 +24,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void EachHandlerGetsItsOwnSinkAndRemovingUnadvisesIt()
+        public void EachHandlerGetsItsOwnSinkAndRemovingOrDisposingUnadvisesIt()
         {
             var point = new Point();
             var provider = new IOrderConnectionEvents_EventProvider(point);
@@ -50,6 +50,12 @@ namespace Backend.Tests
             ((IOrderConnectionEvents)left).OnConnected();
             ((IOrderConnectionEvents)left).OnLogonReply("again", LogonResultEnum.lrFailed, 8);
             Assert.Equal(new[] { "logon again lrFailed 8" }, heard);
+
+            provider.OnConnected += connected;
+            Assert.Equal(2, point.Sinks.Count);
+            // Disposing unadvises every sink still advised; the release that follows refuses this managed point.
+            Assert.Throws<ArgumentException>(() => provider.Dispose());
+            Assert.Empty(point.Sinks);
         }
     }
 }
