@@ -2,11 +2,11 @@ namespace SpeedyAPI64
 {
 
 /// <summary>
-/// TypeLibType 4160 is FDispatchable plus FDual, so this interface is reached both through
-/// IDispatch by DispId and through its vtable. The order of members here sets the vtable slots, so
+/// The interface is dual, so it is reached both through IDispatch by DispId and through its
+/// vtable. The order of members here sets the vtable slots, so
 /// don't reorder, insert or remove members without matching the registered server.
 /// </summary>
-[System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4160)))]
+[System.Runtime.InteropServices.TypeLibTypeAttribute(System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable | System.Runtime.InteropServices.TypeLibTypeFlags.FDual)]
 [System.Runtime.InteropServices.GuidAttribute("19382553-D24D-420C-ADCF-8DE6261CF806")]
 [System.Runtime.InteropServices.ComImport()]
 public interface IOrderConnection
@@ -205,10 +205,10 @@ public interface IOrderConnection
 }
 
 /// <summary>
-/// TypeLibType 4096 is FDispatchable only, and the interface is IDispatch-only. The server raises
+/// The interface is IDispatch-only. The server raises
 /// these events purely by DispId, so the numbers below matter and the member order does not.
 /// </summary>
-[System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4096)))]
+[System.Runtime.InteropServices.TypeLibTypeAttribute(System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable)]
 [System.Runtime.InteropServices.GuidAttribute("1AE89F65-E901-4703-81E5-87A562181F4C")]
 [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
 [System.Reflection.DefaultMemberAttribute("OnConnected")]

@@ -234,14 +234,12 @@ namespace SpeedyAPI64
 			IConnectionPoint tmpConnectionPoint = null;
 
 			//取得ConnectionPoint
-			System.Guid tmpGuid = new System.Guid ((byte[])new byte[]{
-	0x65, 0x9F, 0xE8, 0x1A, 0x01, 0xE9, 0x03, 0x47, 0x81, 0xE5, 0x87, 0xA5, 0x62, 0x18, 0x1F, 0x4C
-} );
-			// The Guid built from these bytes names the outgoing interface whose connection point
-			// is wanted; if the container does not expose it, FindConnectionPoint fails here and
-			// the add does not complete.
+			System.Guid tmpGuid = typeof (SpeedyAPI64.IOrderConnectionEvents).GUID;
+			// The Guid names the outgoing interface whose connection point is wanted; if the
+			// container does not expose it, FindConnectionPoint fails here and the add does not
+			// complete.
 			m_ConnectionPointContainer.FindConnectionPoint (ref tmpGuid, out tmpConnectionPoint);
-			m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)tmpConnectionPoint;
+			m_ConnectionPoint = tmpConnectionPoint;
 
 			//實體化Helper類別的物件陣列
 			m_aEventSinkHelpers = new System.Collections.ArrayList ();
