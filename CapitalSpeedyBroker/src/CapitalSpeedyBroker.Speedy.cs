@@ -21,9 +21,9 @@ namespace CapitalSpeedyBroker
             {
                 IsBrokerConnected = true;
                 var speedyConnParam = _speedyConnParam;
-                // Normal mode logs on through the proxy; every other login type logs on directly
+                // A proxy login logs on through the proxy; every other login type logs on directly
                 // as DMA.
-                if (speedyConnParam.LoginType == (ELoginType)((int)ECapitalLoginAccountMode.Normal))
+                if (speedyConnParam.LoginType == ELoginType.Proxy)
                 {
                     _speedyConn.LogonProxy(speedyConnParam.SpeedyLoginID,
                         speedyConnParam.SpeedyLoginPwd,
@@ -61,11 +61,10 @@ namespace CapitalSpeedyBroker
                     // For a proxy login whose ID looks like SELFxxxx, a certificate must load
                     // first. Result 0 or 2005 counts as found, otherwise the login is reported as
                     // failed and Connected is never sent.
-                    if ((speedyConnParam.LoginType == (ELoginType)((int)ECapitalLoginAccountMode.Normal))
+                    if ((speedyConnParam.LoginType == ELoginType.Proxy)
                         && speedyConnParam.SpeedyLoginID.StartsWith("SELF")
                         && (speedyConnParam.SpeedyLoginID.Length == 8))
                     {
-                        string msg = string.Empty;
                         int certResult = _orderLib.ReadCertByID(speedyConnParam.SpeedyLoginID);
                         bool isSucc = certResult == 0 
                             || certResult == 2005;
@@ -107,15 +106,12 @@ namespace CapitalSpeedyBroker
         {
             try
             {
-                var testLog =
-                    $"OrderKey={msg.NID.ToString()}/OrderID={msg.OrderID}/SymbID={msg.Symbol}/BrokerID={msg.BrokerID}/Side={msg.Side}/LastQty={msg.LastQty.ToString()}/Pri= {msg.Price.ToString()} ";
-                InfoLog(testLog);
+                InfoLog($"OrderKey={msg.NID}/OrderID={msg.OrderID}/SymbID={msg.Symbol}/BrokerID={msg.BrokerID}/Side={msg.Side}/LastQty={msg.LastQty}/Pri= {msg.Price} ");
                 InfoLog(msg.Src);
             }
             catch (Exception)
             {
             }
-            var OrderKey = msg.NID.ToString();
             switch (msg.OrderStatus)
             {
                 case OrderStatusEnum.New:
@@ -263,9 +259,6 @@ namespace CapitalSpeedyBroker
         protected override void ProcessCancelReply(ReplyWork reply, Order order)
         {
             var msg = (ExecutionReportMessage)reply.OriginalData;
-            var qty = msg.OrderQty;
-            var filled = msg.LastQty;
-            var left = msg.LeavesQty;
 
             if (!reply.RequestSuccess)
             {

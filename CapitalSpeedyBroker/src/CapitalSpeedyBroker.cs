@@ -366,7 +366,7 @@ namespace CapitalSpeedyBroker
                     }
                     else
                     {
-                        data = $"subacno={""},aeid=,apkind=k,ip={ipkind},pe={pe},key_no=999{origOrderKey:0000000000}";
+                        data = $"subacno=,aeid=,apkind=k,ip={ipkind},pe={pe},key_no=999{origOrderKey:0000000000}";
                     }
 
                     // AccNo is expected as "x.y"; only the part after the first dot is sent as
@@ -384,7 +384,7 @@ namespace CapitalSpeedyBroker
                         msg.OrderQty = order.O_Quantity;
                         msg.OrderType = orderType;
                         msg.Price = order.O_Price;
-                        msg.Side = (SideEnum)(order.O_Side1 == OrderSide.Sell ? SideEnum.Sell : SideEnum.Buy);
+                        msg.Side = order.O_Side1 == OrderSide.Sell ? SideEnum.Sell : SideEnum.Buy;
                         msg.Market = market;
                         msg.Symbol = order.Symbol.O_Code;
                         msg.TimeInForce = tif;
@@ -393,7 +393,7 @@ namespace CapitalSpeedyBroker
                         msg.PositionEffect = positionEffect;
                         msg.BrokerID = order.AccRec.BranchNo;
 
-                        InfoLog($"SendNewOrder [{"NewOrderMessage"}]-({"AE"}={msg.AE}, {"Account"}={msg.Account}, {"TradingSessionID"}={msg.TradingSessionID}, {"OrderQty"}={msg.OrderQty}, {"OrderType"}={msg.OrderType}, {"Price"}={msg.Price}, {"Side"}={msg.Side}, {"Market"}={msg.Market}, {"Symbol"}={msg.Symbol}, {"TimeInForce"}={msg.TimeInForce}, {"Data"}={msg.Data}, {"NID"}={msg.NID}, {"PositionEffect"}={msg.PositionEffect})");
+                        InfoLog($"SendNewOrder [NewOrderMessage]-(AE={msg.AE}, Account={msg.Account}, TradingSessionID={msg.TradingSessionID}, OrderQty={msg.OrderQty}, OrderType={msg.OrderType}, Price={msg.Price}, Side={msg.Side}, Market={msg.Market}, Symbol={msg.Symbol}, TimeInForce={msg.TimeInForce}, Data={msg.Data}, NID={msg.NID}, PositionEffect={msg.PositionEffect})");
 
                         // The order is registered under its NID before NewOrder so a fast
                         // execution report can already find it.
@@ -431,8 +431,8 @@ namespace CapitalSpeedyBroker
                 msg.Symbol = order.Symbol.O_Code;
                 msg.Market = market;
                 msg.OrderID = order.AmendOrderKey;
-                msg.Side = (SideEnum)(order.O_Side1 == OrderSide.Sell ? SideEnum.Sell : SideEnum.Buy);
-                InfoLog($"CancelOrder [{"CancelOrderMessage"}]-({"NID"}={msg.NID}, {"AE"}={msg.AE}, {"Account"}={msg.Account}, {"Symbol"}={msg.Symbol}, {"Market"}={msg.Market}, {"OrderID"}={msg.OrderID}, {"Side"}={msg.Side})");
+                msg.Side = order.O_Side1 == OrderSide.Sell ? SideEnum.Sell : SideEnum.Buy;
+                InfoLog($"CancelOrder [CancelOrderMessage]-(NID={msg.NID}, AE={msg.AE}, Account={msg.Account}, Symbol={msg.Symbol}, Market={msg.Market}, OrderID={msg.OrderID}, Side={msg.Side})");
                 _speedyConn.CancelOrder(msg);
             }));
             return true;
