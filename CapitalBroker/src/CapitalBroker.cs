@@ -30,7 +30,7 @@ namespace CapitalBroker
         private static object _BIND_LOCK = new object();
         private static object _CONNECT_LOCK = new object();
         private static object _DISCONNECT_LOCK = new object();
-        private static object _REIGSTER_LOCK = new object();
+        private static object _REGISTER_LOCK = new object();
 
         public const string BROKER_NAME = "群益期貨";
         /// <summary>
@@ -48,9 +48,9 @@ namespace CapitalBroker
 
         /// <summary>
         /// Process-wide counter shared by every CapitalBroker instance; only
-        /// GenerateBrokerSerialNumber increments it, under _REIGSTER_LOCK.
+        /// GenerateBrokerSerialNumber increments it, under _REGISTER_LOCK.
         /// </summary>
-        private static int _REIGSTED_NUMBER = 0;
+        private static int _REGISTERED_NUMBER = 0;
         /// <summary>
         /// Static map shared by every instance, keyed by product field plus the last four digits of
         /// the year-month field. Each value is the raw semicolon-separated product line, which
@@ -259,7 +259,7 @@ namespace CapitalBroker
             public string ComId1 { get; private set; }
             public string YearMonth1 { get; private set; }
             public string StrikePrice1 { get; private set; }
-            public string ComiId2 { get; private set; }
+            public string ComId2 { get; private set; }
             public string YearMonth2 { get; private set; }
             public string StrikePrice2 { get; private set; }
             public string ExecutionNo { get; private set; }
@@ -324,7 +324,7 @@ namespace CapitalBroker
                 ComId1 = fields[32].Trim();
                 YearMonth1 = fields[33].Trim();
                 StrikePrice1 = fields[34].Trim();
-                ComiId2 = fields[35].Trim();
+                ComId2 = fields[35].Trim();
                 YearMonth2 = fields[36].Trim();
                 StrikePrice2 = fields[37].Trim();
                 ExecutionNo = fields[38].Trim();
@@ -408,7 +408,6 @@ namespace CapitalBroker
                         int y=0, m=0, dym = 0;
                         DateTime n = DateTime.Now.Date;
                         y = n.Year;
-                        n = DateTime.Now.Date;
                         m = n.Month;
                         if (fields.Length >= 5)
                         {
@@ -728,7 +727,7 @@ namespace CapitalBroker
                         }
                         _notifications.Clear();
                     }
-                    int helperHelp;
+                    int returnCode;
                     // BindSKCom unbinds first, so repeated attempts never attach the event
                     // handlers twice.
                     BindSKCom();
@@ -754,8 +753,8 @@ namespace CapitalBroker
                     //執行登入CenterLib，取得授權
                     this.InfoLog("SKCenterLib_Login...");
                     this._loginStep = ECapitalConnectStep.CenterLibLogin;
-                    helperHelp = this._centerLib.SKCenterLib_Login(connectionID, connectionPwd);
-                    switch (helperHelp)
+                    returnCode = this._centerLib.SKCenterLib_Login(connectionID, connectionPwd);
+                    switch (returnCode)
                     {
                         case (int)ECapitalReturnCode.OK:
                         // 2003 is treated as a successful login here, the same as OK.
@@ -764,8 +763,8 @@ namespace CapitalBroker
                             //初始化下單模組
                             this.InfoLog("SKOrderLib_Initialize...");
                             this._loginStep = ECapitalConnectStep.OrderLibInitialize;
-                            helperHelp = this._orderLib.SKOrderLib_Initialize();
-                            switch (helperHelp)
+                            returnCode = this._orderLib.SKOrderLib_Initialize();
+                            switch (returnCode)
                             {
                                 case (int)ECapitalReturnCode.OK:
                                 case 2003:
@@ -774,8 +773,8 @@ namespace CapitalBroker
                                 default:
                                     errMsg = string.Format("委託函式庫初始化失敗: 主機位置={0}, 錯誤代碼={1}, Msg={2}",
                                     connectionHost,
-                                    helperHelp,
-                                    this._centerLib.SKCenterLib_GetReturnCodeMessage(helperHelp));
+                                    returnCode,
+                                    this._centerLib.SKCenterLib_GetReturnCodeMessage(returnCode));
                                     this.WarnLog(errMsg);
                                     this.doConnectionState(StateFlag.LoginFailed, errMsg);
                                     _loginState = ECapitalLoginState.Failed;
@@ -786,20 +785,20 @@ namespace CapitalBroker
                             {
                                 this.InfoLog("SKOrderLib_GetLoginType...");
                                 this._loginStep = ECapitalConnectStep.GetLoginType;
-                                helperHelp = this._orderLib.SKOrderLib_GetLoginType(connectionID);
-                                if (helperHelp == (int)ECapitalReturnCode.OK ||
-                                   helperHelp == 2003)
+                                returnCode = this._orderLib.SKOrderLib_GetLoginType(connectionID);
+                                if (returnCode == (int)ECapitalReturnCode.OK ||
+                                   returnCode == 2003)
                                 {
                                     // 0 or 2003 = 一般會員
                                     this.isVIP = 0;
                                 }
-                                else if (helperHelp == 1 || helperHelp == 2004)
+                                else if (returnCode == 1 || returnCode == 2004)
                                 {
                                     // 1 or 2004 = VIP
                                     this.isVIP = 1;
                                 }
-                                else if (helperHelp == 2018 ||
-                                   helperHelp == 2019)
+                                else if (returnCode == 2018 ||
+                                   returnCode == 2019)
                                 {
                                     errMsg = "驗證會員資格失敗: 未簽署(證or期)API下單聲明書或無法取得聲明書狀態-(確認Internet設定是否支援 TLS1.2)";
                                     this.WarnLog(errMsg);
@@ -814,8 +813,8 @@ namespace CapitalBroker
                                 {
                                     errMsg = string.Format("驗證會員資格失敗: ID={0}, 錯誤代碼={1}, Msg={2}",
                                     connectionID,
-                                    helperHelp,
-                                    this._centerLib.SKCenterLib_GetReturnCodeMessage(helperHelp));
+                                    returnCode,
+                                    this._centerLib.SKCenterLib_GetReturnCodeMessage(returnCode));
                                     this.WarnLog(errMsg);
                                     this._loginState = ECapitalLoginState.Failed;
                                     this.doConnectionState(StateFlag.CapitalCertFailed, errMsg);
@@ -834,12 +833,12 @@ namespace CapitalBroker
 
                             this.InfoLog("SKReplyLib_ConnectByID...");
                             this._loginStep = ECapitalConnectStep.ReplyLibConnectByID_Send;
-                            helperHelp = this._replyLib.SKReplyLib_ConnectByID(connectionID);
-                            if (helperHelp != (int)ECapitalReturnCode.OK)
+                            returnCode = this._replyLib.SKReplyLib_ConnectByID(connectionID);
+                            if (returnCode != (int)ECapitalReturnCode.OK)
                             {
                                 errMsg = string.Format("回報函式庫連線失敗: 錯誤代碼={0}, Msg={1}",
-                                    helperHelp,
-                                    this._centerLib.SKCenterLib_GetReturnCodeMessage(helperHelp));
+                                    returnCode,
+                                    this._centerLib.SKCenterLib_GetReturnCodeMessage(returnCode));
                                 this.doConnectionState(StateFlag.CapitalCertFailed, errMsg);
                                 this._loginState = ECapitalLoginState.Failed;
                                 this._replyLib.SKReplyLib_SolaceCloseByID(connectionID);
@@ -879,44 +878,44 @@ namespace CapitalBroker
                                 // and a failure there is only warned about.
                                 while (retryTimes < 2)
                                 {
-                                    helperHelp = this._orderLib.SKOrderLib_LoadOSCommodity();
-                                    if (helperHelp == (int)ECapitalReturnCode.OK)
+                                    returnCode = this._orderLib.SKOrderLib_LoadOSCommodity();
+                                    if (returnCode == (int)ECapitalReturnCode.OK)
                                     {
-                                        this.InfoLog(string.Format("SKOrderLib_LoadOSCommodity result={0} Msg={1}", helperHelp, this._com.GetCodeMessage(helperHelp)));
+                                        this.InfoLog(string.Format("SKOrderLib_LoadOSCommodity result={0} Msg={1}", returnCode, this._com.GetCodeMessage(returnCode)));
                                     }
-                                    else if (helperHelp == 2015)
+                                    else if (returnCode == 2015)
                                     {
-                                        this.InfoLog(string.Format("SKOrderLib_LoadOSCommodity result={0} Msg={1}", helperHelp, this._com.GetCodeMessage(helperHelp)));
+                                        this.InfoLog(string.Format("SKOrderLib_LoadOSCommodity result={0} Msg={1}", returnCode, this._com.GetCodeMessage(returnCode)));
                                         this.InfoLog("result = 2015，重新下載...");
                                         retryTimes++;
                                         continue;
                                     }
-                                    helperHelp = this._orderLib.SKOrderLib_LoadOOCommodity();
-                                    if (helperHelp == (int)ECapitalReturnCode.OK)
+                                    returnCode = this._orderLib.SKOrderLib_LoadOOCommodity();
+                                    if (returnCode == (int)ECapitalReturnCode.OK)
                                     {
-                                        this.InfoLog(string.Format("SKOrderLib_LoadOOCommodity result={0} Msg={1}", helperHelp, this._com.GetCodeMessage(helperHelp)));
+                                        this.InfoLog(string.Format("SKOrderLib_LoadOOCommodity result={0} Msg={1}", returnCode, this._com.GetCodeMessage(returnCode)));
                                         break;
                                     }
-                                    if (helperHelp != 2015)
+                                    if (returnCode != 2015)
                                     {
                                         break;
                                     }
-                                    this.InfoLog(string.Format("SKOrderLib_LoadOOCommodity result={0} Msg={1}", helperHelp, this._com.GetCodeMessage(helperHelp)));
+                                    this.InfoLog(string.Format("SKOrderLib_LoadOOCommodity result={0} Msg={1}", returnCode, this._com.GetCodeMessage(returnCode)));
                                     this.InfoLog("result = 2015，重新下載...");
                                     retryTimes++;
                                 }
-                                helperHelp = this._com.GetOverseaFutures();
-                                if (helperHelp == (int)ECapitalReturnCode.OK)
+                                returnCode = this._com.GetOverseaFutures();
+                                if (returnCode == (int)ECapitalReturnCode.OK)
                                 {
-                                    this.InfoLog(string.Format("GetOverseaFutures Finished result={0}, Msg={1}", helperHelp, this._com.GetCodeMessage(helperHelp)));
+                                    this.InfoLog(string.Format("GetOverseaFutures Finished result={0}, Msg={1}", returnCode, this._com.GetCodeMessage(returnCode)));
                                 }
                                 else
                                 {
-                                    this.WarnLog(string.Format("群益期貨海期商品取得發生問題，可能會影響海期交易: result={0}, Msg={1}", helperHelp, this._com.GetCodeMessage(helperHelp)));
+                                    this.WarnLog(string.Format("群益期貨海期商品取得發生問題，可能會影響海期交易: result={0}, Msg={1}", returnCode, this._com.GetCodeMessage(returnCode)));
                                     NotificationManager.Warning(
                                         string.Format("群益期貨海期商品取得發生問題，可能會影響海期交易: result={0}, Msg={1}",
-                                        helperHelp,
-                                        this._com.GetCodeMessage(helperHelp)), -1);
+                                        returnCode,
+                                        this._com.GetCodeMessage(returnCode)), -1);
                                 }
                             }
                             catch (Exception e)
@@ -945,11 +944,11 @@ namespace CapitalBroker
                             //取得帳號
                             this.InfoLog("GetUserAccount...");
                             this._loginStep = ECapitalConnectStep.GetUserAccount;
-                            helperHelp = this._orderLib.GetUserAccount();
-                            if (helperHelp != (int)ECapitalReturnCode.OK)
+                            returnCode = this._orderLib.GetUserAccount();
+                            if (returnCode != (int)ECapitalReturnCode.OK)
                             {
-                                this.WarnLog("取得帳號失敗: msg= " + this._centerLib.SKCenterLib_GetReturnCodeMessage(helperHelp));
-                                this.doConnectionState(StateFlag.AccountConnectFailed, "取得帳號失敗: msg= " + this._centerLib.SKCenterLib_GetReturnCodeMessage(helperHelp));
+                                this.WarnLog("取得帳號失敗: msg= " + this._centerLib.SKCenterLib_GetReturnCodeMessage(returnCode));
+                                this.doConnectionState(StateFlag.AccountConnectFailed, "取得帳號失敗: msg= " + this._centerLib.SKCenterLib_GetReturnCodeMessage(returnCode));
                                 _loginState = ECapitalLoginState.Failed;
                                 return;
                             }
@@ -979,8 +978,8 @@ namespace CapitalBroker
                             errMsg = string.Format("登入失敗: 主機位置={0}, ID={1}, 錯誤代碼={2}, Msg={3}",
                                     connectionHost,
                                     connectionID,
-                                    helperHelp,
-                                    this._centerLib.SKCenterLib_GetReturnCodeMessage(helperHelp));
+                                    returnCode,
+                                    this._centerLib.SKCenterLib_GetReturnCodeMessage(returnCode));
                             this.WarnLog(errMsg);
                             this.doConnectionState(StateFlag.AccountConnectFailed, errMsg);
                             this._loginState = ECapitalLoginState.Failed;
@@ -1120,18 +1119,18 @@ namespace CapitalBroker
             }
         }
 
-        private bool IsRegValueExit(string parentPath, string name)
+        private bool IsRegValueExist(string parentPath, string name)
         {
-            bool bExit = false;
+            bool bExist = false;
             foreach (string valueName in Registry.CurrentUser.OpenSubKey(parentPath, true).GetValueNames())
             {
                 if (valueName == name)
                 {
-                    bExit = true;
-                    return bExit;
+                    bExist = true;
+                    return bExist;
                 }
             }
-            return bExit;
+            return bExist;
         }
 
         /// <summary>
@@ -1336,10 +1335,6 @@ namespace CapitalBroker
             this.InfoLog("處理成交回報: " + origRpt.OriginData);
             // 處理狀態機
             var corder = order as CapitalOrder;
-            int tradeDate;
-            int.TryParse(origRpt.TradeDate, out tradeDate);
-            decimal price;
-            decimal.TryParse(origRpt.Price, out price);
 
             // Overseas orders may get their order number only from the fill, so it is overwritten
             // on every deal.
@@ -1406,10 +1401,10 @@ namespace CapitalBroker
             string key2 = data.OrderNo;   // 委託單號 - 實際!
             string key3 = data.SeqNo;     // Ack代號
             // 如果解析失敗等於剩餘數量0，代表刪單完成
-            decimal mod = 0;
-            decimal.TryParse(data.AfterQty, out mod);
-            double src = 0.00;
-            double.TryParse(data.Price, out src);
+            decimal leftQty = 0;
+            decimal.TryParse(data.AfterQty, out leftQty);
+            double price = 0.00;
+            double.TryParse(data.Price, out price);
 
             ReplyWork reply = null;
             string key = data.OrderErr;
@@ -1417,7 +1412,7 @@ namespace CapitalBroker
             {
                 // Success is keyed by KeyNo and SeqNo, and failure by KeyNo and OrderNo. The pool
                 // must hold the order under either pair.
-                reply = ReplyWork.BuildCancelOKReply(new string[] { key1, key3 }, (int)mod, src, "刪單成功", data);
+                reply = ReplyWork.BuildCancelOKReply(new string[] { key1, key3 }, (int)leftQty, price, "刪單成功", data);
                 this._orderPool.SendWork(reply);
             }
             else if (key == "T" || key == "Y")
@@ -2084,9 +2079,7 @@ namespace CapitalBroker
                 if (!this._AccRecs.Contains(acc))
                     this._AccRecs.Add(acc);
             }
-            var h = OnCanTradeAccList;
-            if (h != null)
-                h(this._AccRecs, "");
+            this.OnCanTradeAccList?.Invoke(this._AccRecs, "");
             string message = "";
             if (LoadCertById(fields[4], out message))
             {
@@ -2339,10 +2332,10 @@ namespace CapitalBroker
         /// </summary>
         private static int GenerateBrokerSerialNumber()
         {
-            lock (_REIGSTER_LOCK)
+            lock (_REGISTER_LOCK)
             {
-                _REIGSTED_NUMBER++;
-                return _REIGSTED_NUMBER;
+                _REGISTERED_NUMBER++;
+                return _REGISTERED_NUMBER;
             }
         }
 
