@@ -16,7 +16,7 @@ namespace SpeedyAPI64
     /// sink on the component's connection point for each handler that is added.
     /// </summary>
     [System.Runtime.InteropServices.ComEventInterface(typeof(IOrderConnectionEvents), typeof(IOrderConnectionEvents_EventProvider))]
-    [System.Runtime.InteropServices.TypeLibType((short)16)]
+    [System.Runtime.InteropServices.TypeLibType(System.Runtime.InteropServices.TypeLibTypeFlags.FHidden)]
     [System.Runtime.InteropServices.ComVisible(false)]
     public interface IOrderConnectionEvents_Event
     {
